@@ -262,9 +262,7 @@ namespace PdfMergeSplit.ViewModel
                     rectangle = PdfExtractorUtility.GetPdfRectangle(checkedPdfs.First().FilePath);
                 }
 
-                // The "hh" format is a 12-hour clock with no AM/PM, so runs at 01:00 and 13:00 on
-                // the same day give the same name.
-                var filePath = Path.Combine(OutPath, LanguageHelper.GetValue("Merged") + "_" + DateTime.Now.ToString("yyyyMMdd hhmmss") + ".pdf");
+                var filePath = Path.Combine(OutPath, LanguageHelper.GetValue("Merged") + "_" + DateTime.Now.ToString("yyyyMMdd HHmmss") + ".pdf");
 
 
                 await PdfExtractorUtility.MergePDFFilesToMultiple(checkedPdfs, filePath, rectangle);

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace PdfMergeSplit
+{
+    public partial class App : Application
+    {
+    }
+}
