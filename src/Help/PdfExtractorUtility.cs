@@ -122,10 +122,12 @@ namespace PdfMergeSplit.Help
             float width = page.Width;
             float height = page.Height;
             bool turned = rotation % 180 != 0;
+            float shownWidth = turned ? height : width;
+            float shownHeight = turned ? width : height;
 
-            float scale = Math.Min(area.Width / (turned ? height : width), area.Height / (turned ? width : height));
-            float x = area.Left + (area.Width - (turned ? height : width) * scale) / 2;
-            float y = area.Bottom + (area.Height - (turned ? width : height) * scale) / 2;
+            float scale = Math.Min(area.Width / shownWidth, area.Height / shownHeight);
+            float x = area.Left + (area.Width - shownWidth * scale) / 2;
+            float y = area.Bottom + (area.Height - shownHeight * scale) / 2;
 
             // PDF rotation turns the page clockwise as it shows.
             switch (rotation)
