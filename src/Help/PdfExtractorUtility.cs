@@ -154,6 +154,37 @@ namespace PdfMergeSplit.Help
         public static void ExtractPages(string sourcePdfPath, string outputPdfPath, int startPage, int endPage)
         {
             using (var reader = new PdfReader(sourcePdfPath))
+            {
+                CopyPages(reader, outputPdfPath, startPage, endPage);
+            }
+        }
+
+        /// <summary>
+        /// Writes each page of the file into a PDF of its own in outPath, named "{FileName}_{page} .pdf"
+        /// as the other split modes name their parts; pdf.Progress rises to 100.
+        /// </summary>
+        public static Task SplitPDFByPage(string filePath, string outPath, PdfFileDetail pdf)
+        {
+            return Task.Run(() =>
+            {
+                using (var reader = new PdfReader(filePath))
+                {
+                    for (int i = 1; i <= reader.NumberOfPages; i++)
+                    {
+                        CopyPages(reader, Path.Combine(outPath, string.Format("{0}_{1} .pdf", pdf.FileName, i)), i, i);
+
+                        pdf.Progress = i * 100 / reader.NumberOfPages;
+                    }
+                }
+            });
+        }
+
+        /// <summary>
+        /// Copies pages startPage to endPage (1-based, both included) of an open file, as they are,
+        /// into a new PDF.
+        /// </summary>
+        private static void CopyPages(PdfReader reader, string outputPdfPath, int startPage, int endPage)
+        {
             using (var stream = new FileStream(outputPdfPath, FileMode.Create))
             {
                 var document = new Document();
@@ -167,29 +198,6 @@ namespace PdfMergeSplit.Help
 
                 document.Close();
             }
-        }
-
-        /// <summary>
-        /// Writes each page of the file into a PDF of its own in outPath, named "{FileName}_{page} .pdf"
-        /// as the other split modes name their parts; pdf.Progress rises to 100.
-        /// </summary>
-        public static Task SplitPDFByPage(string filePath, string outPath, PdfFileDetail pdf)
-        {
-            return Task.Run(() =>
-            {
-                int totalPages;
-                using (var reader = new PdfReader(filePath))
-                {
-                    totalPages = reader.NumberOfPages;
-                }
-
-                for (int i = 1; i <= totalPages; i++)
-                {
-                    ExtractPages(filePath, Path.Combine(outPath, string.Format("{0}_{1} .pdf", pdf.FileName, i)), i, i);
-
-                    pdf.Progress = i * 100 / totalPages;
-                }
-            });
         }
     }
 }
