@@ -187,15 +187,18 @@ namespace PdfMergeSplit.Pages
                 PdfPageInfo pageInfo = (sender as ListBoxItem).DataContext as PdfPageInfo;
                 try
                 {
-                    // Render takes a zero-based page index, at 96 DPI.
-                    var img = VM.CurrentDocument.Render(pageInfo.PageIndex - 1, 96, 96, PdfRenderFlags.CorrectFromDpi);
-                    if (img != null)
-                        new PicturePreviewWindow(img.ToOriginalBitmapImage())
-                        {
-                            Owner = Application.Current.MainWindow,
-                            Width = Application.Current.MainWindow.Width,
-                            Height = Application.Current.MainWindow.Height
-                        }.ShowDialog();
+                    // Render takes a zero-based page index, at 96 DPI. The preview holds a copy of
+                    // the bitmap, which is disposed when the preview closes.
+                    using (var img = VM.CurrentDocument.Render(pageInfo.PageIndex - 1, 96, 96, PdfRenderFlags.CorrectFromDpi))
+                    {
+                        if (img != null)
+                            new PicturePreviewWindow(img.ToOriginalBitmapImage())
+                            {
+                                Owner = Application.Current.MainWindow,
+                                Width = Application.Current.MainWindow.Width,
+                                Height = Application.Current.MainWindow.Height
+                            }.ShowDialog();
+                    }
                 }
                 catch (Exception ex)
                 {

@@ -232,82 +232,101 @@ namespace PdfMergeSplit.ViewModel
             var checkedPdfs = PdfFileDetails.Where(x => x.IsChecked).ToList();
 
 
-            if (IsMultipleIntoOne)
+            try
             {
-                // Merging into one file needs at least two checked files; otherwise a prompt is
-                // shown and nothing is written.
-                if (checkedPdfs.Count < 2)
+                if (IsMultipleIntoOne)
                 {
-                    var promptInfoWindow = new PromptInfoWindow(LanguageHelper.GetValue("LeastTwoFiles"));
-
-                    promptInfoWindow.Owner = Application.Current.MainWindow;
-
-                    promptInfoWindow.ShowDialog();
-
-                    return;
-                }
-
-                IsEnableStart = false;
-
-                checkedPdfs.ForEach(x => x.Progress = 0);
-
-                iTextSharp.text.Rectangle rectangle = null;
-
-                if (IsA4PageSize)
-                {
-                    rectangle = PageSize.A4;
-                }
-                else if (IsFirstPageSize)
-                {
-                    rectangle = PdfExtractorUtility.GetPdfRectangle(checkedPdfs.First().FilePath);
-                }
-
-                var filePath = Path.Combine(OutPath, LanguageHelper.GetValue("Merged") + "_" + DateTime.Now.ToString("yyyyMMdd HHmmss") + ".pdf");
-
-
-                await PdfExtractorUtility.MergePDFFilesToMultiple(checkedPdfs, filePath, rectangle);
-
-
-                OpenSuccessInfoWindow();
-
-                IsEnableStart = true;
-
-
-                // Opens Explorer with the new file selected; this comes after the success window,
-                // which blocks until it closes.
-                Process.Start("Explorer.exe", @"/select," + filePath);
-            }
-            else if (IsMultiplePagesIntoPage)
-            {
-                if (string.IsNullOrWhiteSpace(SelectedPages))
-                {
-                    SelectedPages = "1";
-                }
-
-                IsEnableStart = false;
-
-
-                checkedPdfs.ForEach(x => x.Progress = 0);
-
-                foreach (var pdfFileDetail in checkedPdfs)
-                {
-                    var filePath = Path.Combine(OutPath, LanguageHelper.GetValue("Merged") + "_" + Path.GetFileName(pdfFileDetail.FilePath));
-
-                    int pages;
-
-                    // A non-numeric count skips every file without a message, yet the success
-                    // window still opens.
-                    if (int.TryParse(SelectedPages, out pages))
+                    // Merging into one file needs at least two checked files; otherwise a prompt is
+                    // shown and nothing is written.
+                    if (checkedPdfs.Count < 2)
                     {
-                        await PdfExtractorUtility.MergePDFMultiplePagesToSingle(pdfFileDetail, filePath, pages);
-                    }
-                }
+                        var promptInfoWindow = new PromptInfoWindow(LanguageHelper.GetValue("LeastTwoFiles"));
 
-                OpenSuccessInfoWindow();
+                        promptInfoWindow.Owner = Application.Current.MainWindow;
+
+                        promptInfoWindow.ShowDialog();
+
+                        return;
+                    }
+
+                    IsEnableStart = false;
+
+                    checkedPdfs.ForEach(x => x.Progress = 0);
+
+                    iTextSharp.text.Rectangle rectangle = null;
+
+                    if (IsA4PageSize)
+                    {
+                        rectangle = PageSize.A4;
+                    }
+                    else if (IsFirstPageSize)
+                    {
+                        rectangle = PdfExtractorUtility.GetPdfRectangle(checkedPdfs.First().FilePath);
+                    }
+
+                    var filePath = Path.Combine(OutPath, LanguageHelper.GetValue("Merged") + "_" + DateTime.Now.ToString("yyyyMMdd HHmmss") + ".pdf");
+
+
+                    await PdfExtractorUtility.MergePDFFilesToMultiple(checkedPdfs, filePath, rectangle);
+
+
+                    OpenSuccessInfoWindow();
+
+                    IsEnableStart = true;
+
+
+                    // Opens Explorer with the new file selected; this comes after the success window,
+                    // which blocks until it closes.
+                    Process.Start("Explorer.exe", @"/select," + filePath);
+                }
+                else if (IsMultiplePagesIntoPage)
+                {
+                    if (string.IsNullOrWhiteSpace(SelectedPages))
+                    {
+                        SelectedPages = "1";
+                    }
+
+                    // A count that is not a whole number, such as pasted text, would write
+                    // nothing, so it is told instead of a success.
+                    if (!int.TryParse(SelectedPages, out _))
+                    {
+                        new PromptInfoWindow(LanguageHelper.GetValue("WholeNumber")) { Owner = Application.Current.MainWindow }.ShowDialog();
+
+                        return;
+                    }
+
+                    IsEnableStart = false;
+
+
+                    checkedPdfs.ForEach(x => x.Progress = 0);
+
+                    foreach (var pdfFileDetail in checkedPdfs)
+                    {
+                        var filePath = Path.Combine(OutPath, LanguageHelper.GetValue("Merged") + "_" + Path.GetFileName(pdfFileDetail.FilePath));
+
+                        int pages;
+
+                        // The count parses here, as checked above.
+                        if (int.TryParse(SelectedPages, out pages))
+                        {
+                            await PdfExtractorUtility.MergePDFMultiplePagesToSingle(pdfFileDetail, filePath, pages);
+                        }
+                    }
+
+                    OpenSuccessInfoWindow();
+
+                    IsEnableStart = true;
+
+                    Process.Start(OutPath);
+                }
+            }
+            catch (Exception ex)
+            {
+                // A file that cannot be read or written, such as an output still open in a
+                // viewer, stops the merge with its message.
+                new PromptInfoWindow(ex.Message) { Owner = Application.Current.MainWindow }.ShowDialog();
 
                 IsEnableStart = true;
-
-                Process.Start(OutPath);
             }
         }
 

@@ -125,10 +125,12 @@ namespace PdfMergeSplit.ViewModel
             FilePath = fileNames.First();
 
 
-            // Only the first dropped PDF is used; any others are ignored.
-            await GetFileDetailsInfo(new string[] { fileNames.First() });
-
-            await ConvertToImages(fileNames.First());
+            // Only the first dropped PDF is used; any others are ignored. A file that fails to load
+            // is not rendered.
+            if (await GetFileDetailsInfo(new string[] { fileNames.First() }))
+            {
+                await ConvertToImages(fileNames.First());
+            }
         }
 
 
@@ -141,13 +143,16 @@ namespace PdfMergeSplit.ViewModel
             PdfPageInfos.Clear();
 
             // Stops thumbnail rendering before the document is disposed; the loop checks the token
-            // only between pages, so a page being rendered still finishes.
+            // only between pages, so the document is disposed once a page being rendered finishes.
             tokenSource.Cancel();
 
-            if (CurrentDocument != null)
+            renderTask = renderTask.ContinueWith(t =>
             {
-                CurrentDocument.Dispose();
-            }
+                if (CurrentDocument != null)
+                {
+                    CurrentDocument.Dispose();
+                }
+            }, TaskScheduler.Default);
 
         }
 
@@ -179,21 +184,34 @@ namespace PdfMergeSplit.ViewModel
         private CancellationTokenSource tokenSource;
 
         /// <summary>
+        /// The last rendering or disposal; the next one starts only when it has ended, so no
+        /// document is disposed while a page of it is being rendered.
+        /// </summary>
+        private Task renderTask = Task.CompletedTask;
+
+        /// <summary>
         /// Loads the file with Pdfium on a worker thread and adds one 96 dpi thumbnail per page, in
         /// page order, through the UI dispatcher.
         /// </summary>
         public Task ConvertToImages(string fileName)
         {
-            // Each call makes a new source, so DeleteRowPdf only cancels the most recent
-            // rendering.
+            // Each call stops the previous file's rendering and clears its thumbnails, then makes
+            // a new source, which DeleteRowPdf cancels.
+            tokenSource?.Cancel();
+
+            PdfPageInfos.Clear();
+
             tokenSource = new CancellationTokenSource();
 
             CancellationToken token = tokenSource.Token;
 
-            return Task.Run(() =>
+            return renderTask = renderTask.ContinueWith(t =>
             {
 
                 resetEvent.WaitOne();
+
+                // The previous rendering has ended, so its document is no longer in use.
+                CurrentDocument?.Dispose();
 
 
                 var pdfDocument = PdfiumViewer.PdfDocument.Load(fileName);
@@ -216,6 +234,12 @@ namespace PdfMergeSplit.ViewModel
                         // block disposes the image; the null check skips the add during shutdown.
                         Application.Current?.Dispatcher.Invoke(() =>
                         {
+                            // A rendering cancelled meanwhile adds no more pages.
+                            if (token.IsCancellationRequested)
+                            {
+                                return;
+                            }
+
                             // PageIndex is 1-based for display, while Render takes the 0-based
                             // index.
                             PdfPageInfos.Add(new PdfPageInfo
@@ -226,7 +250,7 @@ namespace PdfMergeSplit.ViewModel
                         });
                     }
                 }
-            }, token);
+            }, TaskScheduler.Default);
         }
 
 
@@ -247,132 +271,141 @@ namespace PdfMergeSplit.ViewModel
 
                 pdf.Progress = 0;
 
-                if (IsPointSplit)
+                try
                 {
-                    await Task.Run(new Action(() =>
+                    if (IsPointSplit)
                     {
-                        if (!string.IsNullOrWhiteSpace(FixPointPages))
+                        await Task.Run(new Action(() =>
                         {
-                            int beginIndex = 1;
-
-                            string[] pages = FixPointPages.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-
-                            int j = 1;
-
-                            int fixPoint;
-
-                            // A single split point n becomes "n,Total", so 3 on a 10-page file
-                            // gives pages 1-3 and 4-10; n at or past the end gives one file of the
-                            // whole document.
-                            if (pages.Count() == 1 && int.TryParse(pages[0], out fixPoint))
+                            if (!string.IsNullOrWhiteSpace(FixPointPages))
                             {
-                                if (fixPoint < pdf.TotalPages)
-                                {
-                                    pages = string.Format("{0},{1}", fixPoint, pdf.TotalPages).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                                }
-                                else
-                                {
-                                    int value = pdf.TotalPages;
+                                int beginIndex = 1;
 
-                                    pages = value.ToString().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                                string[] pages = FixPointPages.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+
+                                int j = 1;
+
+                                int fixPoint;
+
+                                // A single split point n becomes "n,Total", so 3 on a 10-page file
+                                // gives pages 1-3 and 4-10; n at or past the end gives one file of the
+                                // whole document.
+                                if (pages.Count() == 1 && int.TryParse(pages[0], out fixPoint))
+                                {
+                                    if (fixPoint < pdf.TotalPages)
+                                    {
+                                        pages = string.Format("{0},{1}", fixPoint, pdf.TotalPages).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                                    }
+                                    else
+                                    {
+                                        int value = pdf.TotalPages;
+
+                                        pages = value.ToString().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                                    }
+                                }
+
+                                foreach (var page in pages)
+                                {
+                                    int endIndex;
+
+                                    if (int.TryParse(page, out endIndex))
+                                    {
+                                        // Each part is named after its first page, for example
+                                        // "Report_4 .pdf" with the space before the extension.
+                                        var filePath = Path.Combine(OutPath, string.Format("{0}_{1} {2}", pdf.FileName, beginIndex, Path.GetExtension(pdf.FilePath)));
+
+                                        // The last point, or any point past the end, is cut at the
+                                        // final page, so the last part always runs to the end of the
+                                        // document.
+                                        PdfExtractorUtility.ExtractPages(pdf.FilePath, filePath, beginIndex, page == pages.Last() || endIndex > pdf.TotalPages ? pdf.TotalPages : endIndex);
+
+                                        // The next part starts right after this point; points should
+                                        // rise, since nothing here sorts them.
+                                        beginIndex = endIndex + 1;
+
+                                        // Progress counts the listed points, including ones that
+                                        // failed to parse.
+                                        pdf.Progress = (int)((j / (double)pages.Count()) * 100);
+
+                                        j++;
+                                    }
                                 }
                             }
-
-                            foreach (var page in pages)
+                        }));
+                    }
+                    else if (IsPageSplit)
+                    {
+                        await Task.Run(() =>
+                        {
+                            if (!string.IsNullOrWhiteSpace(SelectedPages))
                             {
-                                int endIndex;
+                                string[] pages = SelectedPages.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-                                if (int.TryParse(page, out endIndex))
+                                int j = 1;
+
+                                foreach (var page in pages)
                                 {
-                                    // Each part is named after its first page, for example
-                                    // "Report_4 .pdf" with the space before the extension.
-                                    var filePath = Path.Combine(OutPath, string.Format("{0}_{1} {2}", pdf.FileName, beginIndex, Path.GetExtension(pdf.FilePath)));
+                                    var values = page.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
 
-                                    // The last point, or any point past the end, is cut at the
-                                    // final page, so the last part always runs to the end of the
-                                    // document.
-                                    PdfExtractorUtility.ExtractPages(pdf.FilePath, filePath, beginIndex, page == pages.Last() || endIndex > pdf.TotalPages ? pdf.TotalPages : endIndex);
+                                    // The file name uses the typed range text as written, for example
+                                    // "Report_2-5 .pdf".
+                                    var filePath = Path.Combine(OutPath, pdf.FileName + "_" + page + " " + Path.GetExtension(pdf.FilePath));
 
-                                    // The next part starts right after this point; points should
-                                    // rise, since nothing here sorts them.
-                                    beginIndex = endIndex + 1;
+                                    if (values.Count() == 1)
+                                    {
+                                        int index;
 
-                                    // Progress counts the listed points, including ones that
-                                    // failed to parse.
+                                        if (int.TryParse(values[0], out index))
+                                        {
+                                            // A single page past the end is replaced by the last page,
+                                            // so "12" on a 10-page file gives page 10.
+                                            PdfExtractorUtility.ExtractPages(pdf.FilePath, filePath,
+                                           index > pdf.TotalPages ? pdf.TotalPages : index,
+                                           index > pdf.TotalPages ? pdf.TotalPages : index);
+                                        }
+                                    }
+                                    else if (values.Count() == 2)
+                                    {
+                                        int beginIndex;
+
+                                        int endIndex;
+
+                                        // A range is used only if its start is below its end; "5-5",
+                                        // "5-3" and parts with more than one dash are skipped without
+                                        // a message.
+                                        if (int.TryParse(values[0], out beginIndex) && int.TryParse(values[1], out endIndex) && beginIndex < endIndex)
+                                        {
+                                            // Both ends are capped at the page count, so "8-15" on a
+                                            // 10-page file gives pages 8-10.
+                                            PdfExtractorUtility.ExtractPages(pdf.FilePath, filePath,
+                                            beginIndex > pdf.TotalPages ? pdf.TotalPages : beginIndex,
+                                            endIndex > pdf.TotalPages ? pdf.TotalPages : endIndex);
+                                        }
+                                    }
+
                                     pdf.Progress = (int)((j / (double)pages.Count()) * 100);
 
                                     j++;
                                 }
                             }
-                        }
-                    }));
-                }
-                else if (IsPageSplit)
-                {
-                    await Task.Run(() =>
+                        });
+
+                    }
+                    else
                     {
-                        if (!string.IsNullOrWhiteSpace(SelectedPages))
-                        {
-                            string[] pages = SelectedPages.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                        // With no mode chosen, every page becomes its own file.
+                        await PdfExtractorUtility.SplitPDFByPage(pdf.FilePath, OutPath, pdf);
+                    }
 
-                            int j = 1;
 
-                            foreach (var page in pages)
-                            {
-                                var values = page.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
-
-                                // The file name uses the typed range text as written, for example
-                                // "Report_2-5 .pdf".
-                                var filePath = Path.Combine(OutPath, pdf.FileName + "_" + page + " " + Path.GetExtension(pdf.FilePath));
-
-                                if (values.Count() == 1)
-                                {
-                                    int index;
-
-                                    if (int.TryParse(values[0], out index))
-                                    {
-                                        // A single page past the end is replaced by the last page,
-                                        // so "12" on a 10-page file gives page 10.
-                                        PdfExtractorUtility.ExtractPages(pdf.FilePath, filePath,
-                                       index > pdf.TotalPages ? pdf.TotalPages : index,
-                                       index > pdf.TotalPages ? pdf.TotalPages : index);
-                                    }
-                                }
-                                else if (values.Count() == 2)
-                                {
-                                    int beginIndex;
-
-                                    int endIndex;
-
-                                    // A range is used only if its start is below its end; "5-5",
-                                    // "5-3" and parts with more than one dash are skipped without
-                                    // a message.
-                                    if (int.TryParse(values[0], out beginIndex) && int.TryParse(values[1], out endIndex) && beginIndex < endIndex)
-                                    {
-                                        // Both ends are capped at the page count, so "8-15" on a
-                                        // 10-page file gives pages 8-10.
-                                        PdfExtractorUtility.ExtractPages(pdf.FilePath, filePath,
-                                        beginIndex > pdf.TotalPages ? pdf.TotalPages : beginIndex,
-                                        endIndex > pdf.TotalPages ? pdf.TotalPages : endIndex);
-                                    }
-                                }
-
-                                pdf.Progress = (int)((j / (double)pages.Count()) * 100);
-
-                                j++;
-                            }
-                        }
-                    });
-
+                    Process.Start(OutPath);
                 }
-                else
+                catch (Exception ex)
                 {
-                    // With no mode chosen, every page becomes its own file.
-                    await PdfExtractorUtility.SplitPDFByPage(pdf.FilePath, OutPath, pdf);
+                    // A part that cannot be written, such as one that starts at page 0, stops the
+                    // split with its message, and the output folder is not shown.
+                    new PromptInfoWindow(ex.Message) { Owner = Application.Current.MainWindow }.ShowDialog();
                 }
-
-
-                Process.Start(OutPath);
 
                 IsEnableStart = true;
             }
