@@ -35,9 +35,9 @@ namespace PdfMergeSplit.Pages
                 if (LstPdfImage.SelectedItems.Count > 0)
                 {
                     // SelectedItems keeps the order in which pages were picked, so sort by page
-                    // number first; QueueString needs ascending input.
+                    // number first; ToPageRanges needs ascending input.
                     List<int> orderIndex = LstPdfImage.SelectedItems.Cast<PdfPageInfo>().OrderBy(x => x.PageIndex).Select(y => y.PageIndex).ToList();
-                    TxtPageIndex.Text = QueueString(String.Join(",", orderIndex));
+                    TxtPageIndex.Text = ToPageRanges(String.Join(",", orderIndex));
                     // Put the caret at the end, because replacing the text resets it.
                     TxtPageIndex.SelectionStart = TxtPageIndex.Text.Length;
                 }
@@ -50,47 +50,47 @@ namespace PdfMergeSplit.Pages
         /// token must parse as an integer. Empty input, or a separator followed by a space, throws.
         /// Duplicates merge into the current run.
         /// </summary>
-        public static string QueueString(string input)
+        public static string ToPageRanges(string input)
         {
-            System.Collections.ArrayList arrayList = new System.Collections.ArrayList();
-            string[] array = input.Split(new char[]
+            System.Collections.ArrayList ranges = new System.Collections.ArrayList();
+            string[] numbers = input.Split(new char[]
             {
                 ' ',
                 ',',
                 '，'
             });
-            int num = 1;
-            int second;
-            int first = second = int.Parse(array[0]);
-            foreach (string s in array)
+            int number = 1;
+            int last;
+            int first = last = int.Parse(numbers[0]);
+            foreach (string s in numbers)
             {
-                num = int.Parse(s);
-                if (num - second > 1)
+                number = int.Parse(s);
+                if (number - last > 1)
                 {
-                    if (first == second)
+                    if (first == last)
                     {
-                        arrayList.Add(first);
+                        ranges.Add(first);
                     }
                     else
                     {
-                        arrayList.Add(String.Format("{0}-{1}", first, second));
+                        ranges.Add(String.Format("{0}-{1}", first, last));
                     }
-                    first = second = num;
+                    first = last = number;
                 }
                 else
                 {
-                    second = num;
+                    last = number;
                 }
             }
-            if (first == second)
+            if (first == last)
             {
-                arrayList.Add(first);
+                ranges.Add(first);
             }
-            else if (num == first || num == second)
+            else if (number == first || number == last)
             {
-                arrayList.Add(String.Format("{0}-{1}", first, second));
+                ranges.Add(String.Format("{0}-{1}", first, last));
             }
-            return string.Join(",", arrayList.ToArray());
+            return string.Join(",", ranges.ToArray());
         }
 
         private void Uc_TbxContent_TextChanged(object sender, TextChangedEventArgs e)
