@@ -175,8 +175,7 @@ namespace PdfMergeSplit.Pages
             if (e.Key == Key.Back || e.Key == Key.Delete)
             {
                 this.IsMouseDownSelection = false;
-                TextBox tbx = sender as TextBox;
-                Uc_TbxContent_TextChanged(tbx, null);
+                Uc_TbxContent_TextChanged(sender, null);
             }
         }
 

@@ -275,7 +275,7 @@ namespace PdfMergeSplit.ViewModel
                 {
                     if (IsPointSplit)
                     {
-                        await Task.Run(new Action(() =>
+                        await Task.Run(() =>
                         {
                             if (!string.IsNullOrWhiteSpace(FixPointPages))
                             {
@@ -298,9 +298,7 @@ namespace PdfMergeSplit.ViewModel
                                     }
                                     else
                                     {
-                                        int value = pdf.TotalPages;
-
-                                        pages = value.ToString().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                                        pages = pdf.TotalPages.ToString().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                                     }
                                 }
 
@@ -331,7 +329,7 @@ namespace PdfMergeSplit.ViewModel
                                     }
                                 }
                             }
-                        }));
+                        });
                     }
                     else if (IsPageSplit)
                     {
